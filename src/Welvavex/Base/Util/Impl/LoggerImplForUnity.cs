@@ -294,6 +294,7 @@ namespace Welvavex.Base.Util.Impl
         {
             for (int i = 0, imax = cacheMsg.Count; i < imax; ++i)
             {
+                LogOnScreen.Inst().Add(cacheMsg[i]);
             }
         }
         
