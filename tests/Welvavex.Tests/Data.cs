@@ -1,5 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using Xunit;
 
@@ -18,6 +23,24 @@ namespace Welvavex.Tests
             Application.persistentDataPath = Directory.CreateTempSubdirectory("welvavex").FullName;
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             return Application.persistentDataPath;
+        }
+
+        /// <summary>
+        /// Starts the report server stand-in on a free port, storing into a fresh folder, and
+        /// points the HTTP proxy at it.
+        /// </summary>
+        public static async Task<WebApplication> StartServer()
+        {
+            string store = Directory.CreateTempSubdirectory("reports").FullName;
+            WebApplication server = ReportServer.Program.Create(new[] { "--urls", "http://127.0.0.1:0", "--store", store });
+            await server.StartAsync();
+            HttpClient.DefaultProxy = new WebProxy(server.Urls.First());
+            return server;
+        }
+
+        public static string Store(WebApplication server)
+        {
+            return server.Configuration["store"];
         }
 
         public static Exception Thrown()
