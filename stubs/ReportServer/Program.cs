@@ -1,5 +1,5 @@
-// Working stand-in for the crash-report server (http://reports.example:2099/report), which can't
-// be had here. It listens on http://127.0.0.1:2099 unless --urls says otherwise and stores what it
+// Working stand-in for the crash-report server (http://reports.example:2099/report) and for
+// HockeyApp's crash upload API, which can't be had here. It listens on http://127.0.0.1:2099 unless --urls says otherwise and stores what it
 // is sent under the folder given by --store (default: ./reports). Requests in proxy form, as sent
 // through http_proxy, are taken as they come.
 using System.IO.Compression;
@@ -33,6 +33,22 @@ public static class Program
             await using FileStream file = File.Create(Path.Combine(store, uid + "-" + DateTime.Now.Ticks + ".log"));
             await report.CopyToAsync(file);
             return "OK";
+        });
+
+        // POST /api/2/apps/{appId}/crashes/upload: the "log" field is stored as <appId>/<its file
+        // name>. LoggerHockey strips the quotes from the multipart boundary; a quoted one is refused.
+        app.MapPost("/api/2/apps/{appId}/crashes/upload", async (string appId, HttpRequest request) =>
+        {
+            if (request.ContentType!.Contains('"'))
+            {
+                return Results.BadRequest();
+            }
+            IFormFile log = (await request.ReadFormAsync()).Files["log"]!;
+            string folder = Path.Combine(store, appId);
+            Directory.CreateDirectory(folder);
+            await using FileStream file = File.Create(Path.Combine(folder, Path.GetFileName(log.FileName)));
+            await log.CopyToAsync(file);
+            return Results.StatusCode(201);
         });
         return app;
     }

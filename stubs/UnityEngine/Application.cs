@@ -68,7 +68,7 @@ namespace UnityEngine
         {
             string condition = null == message ? "Null" : message.ToString();
             System.Console.WriteLine(type + ": " + condition);
-            Application.RaiseLog(condition, new System.Diagnostics.StackTrace(2, true).ToString(), type);
+            Application.RaiseLog(condition, new System.Diagnostics.StackTrace(2, true).ToString().Replace("   at ", string.Empty), type);
         }
     }
 

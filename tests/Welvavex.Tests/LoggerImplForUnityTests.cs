@@ -97,6 +97,7 @@ namespace Welvavex.Tests
         public static IEnumerable<object[]> Loggers()
         {
             yield return new object[] { typeof(LoggerImplForUnity) };
+            yield return new object[] { typeof(TestLoggerHockey) };
         }
 
         [Theory]

@@ -185,7 +185,8 @@ namespace Welvavex.Base.Util.Impl
             }
             List<string> headers = GetLogHeaders();
             // Opened in append mode and disposed per entry, so no handle stays open between logs;
-            // this assumes the logs folder already exists, which GetLogFiles creates.
+            // the logs folder is made first if it is missing.
+            Directory.CreateDirectory(Application.persistentDataPath + LOG_FILE_DIR);
             using (StreamWriter streamWriter = new StreamWriter(Application.persistentDataPath + LOG_FILE_DIR + "/LogFile_" + strCurTime + ".log", true))
             {
                 if(null != headers)
@@ -368,7 +369,7 @@ namespace Welvavex.Base.Util.Impl
 
 
         /// <summary>
-        /// Creates the logs folder if it is missing, so WriteLog2File can open files in it later;
+        /// Creates the logs folder if it is missing;
         /// on any I/O error it returns whatever was collected so far, possibly empty.
         /// </summary>
         protected virtual List<string> GetLogFiles()
