@@ -1,7 +1,7 @@
 // Working stand-in for the crash-report server (http://reports.example:2099/report) and for
-// HockeyApp's crash upload API, which can't be had here. It listens on http://127.0.0.1:2099 unless --urls says otherwise and stores what it
-// is sent under the folder given by --store (default: ./reports). Requests in proxy form, as sent
-// through http_proxy, are taken as they come.
+// HockeyApp's crash upload API, which can't be had here. It listens on http://127.0.0.1:2099
+// unless --urls says otherwise and stores what it is sent under the folder given by --store
+// (default: ./reports). Requests in proxy form, as sent through http_proxy, are taken as they come.
 using System.IO.Compression;
 
 namespace ReportServer;
