@@ -1,4 +1,7 @@
 using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
@@ -58,6 +61,34 @@ namespace Welvavex.Tests
             StartWithoutReport(true);
             Assert.True(File.Exists(report));
             Assert.True(File.Exists(dir + "/logs/tagError.txt"));
+        }
+
+        [Fact]
+        public async Task ReportThatFailsAfterAnotherWasSentStaysTagged()
+        {
+            string dir = Data.NewFolder();
+            Directory.CreateDirectory(dir + "/logs");
+            string[] names = { "report2000-1-1-0-0-0.log", "report2000-1-1-0-0-1.log" };
+            File.WriteAllLines(dir + "/logs/tagError.txt", names);
+            File.WriteAllText(dir + "/logs/" + names[0], "sent");
+            File.WriteAllText(dir + "/logs/" + names[1], "not sent");
+            await using WebApplication server = await Data.StartServer();
+            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            WebProxy nothingAnswers = new WebProxy("http://" + closed.LocalEndpoint);
+            closed.Stop();
+            Application.LogCallback failNext = (condition, stackTrace, type) =>
+            {
+                if (condition.StartsWith("Send log file successful"))
+                {
+                    HttpClient.DefaultProxy = nothingAnswers;
+                }
+            };
+            Application.logMessageReceived += failNext;
+            StartWithoutReport(true);
+            Application.logMessageReceived -= failNext;
+            Assert.Single(Directory.GetFiles(Data.Store(server)));
+            Assert.Equal(new[] { names[1] }, File.ReadAllLines(dir + "/logs/tagError.txt"));
         }
     }
 }

@@ -236,15 +236,24 @@ namespace Welvavex.Base.Util.Impl
                 yield return www;
                 if (www.error == null) 
                 {
-                    // A file is deleted only when the server replies exactly "OK"; the whole tag
-                    // file goes with the first success, so files named after it that fail to
-                    // upload are deleted unsent on the next start.
+                    // A file is deleted only when the server replies exactly "OK"; then only names
+                    // of files that are gone leave the tag file, which goes when no name is left,
+                    // so files that fail to upload stay tagged.
                     if (www.text.Equals("OK"))
                     {
                         File.Delete(desFilePath);
                         if (File.Exists(tagErrorFilePath))
                         {
-                            File.Delete(tagErrorFilePath);
+                            List<string> tagged = new List<string>(File.ReadAllLines(tagErrorFilePath));
+                            tagged.RemoveAll(name => !File.Exists(logsDirectoryPath + name));
+                            if (tagged.Count > 0)
+                            {
+                                File.WriteAllLines(tagErrorFilePath, tagged.ToArray());
+                            }
+                            else
+                            {
+                                File.Delete(tagErrorFilePath);
+                            }
                         }
                         Debug.Log("Send log file successful! (DEV) " + desFilePath);
                     }
