@@ -65,7 +65,7 @@ namespace Welvavex.Tests
         }
 
         [Fact]
-        public void FirstErrorTagsSessionOnceAndStartWithoutTagDeletesOlderReports()
+        public void FirstErrorTagsSessionOnceAndIsOnDiskBeforeShutdownAndStartWithoutTagDeletesOlderReports()
         {
             string dir = Data.NewFolder();
             Directory.CreateDirectory(dir + "/logs");
@@ -74,6 +74,12 @@ namespace Welvavex.Tests
             logger.Start();
             logger.LogError("first");
             logger.LogException(Data.Thrown());
+            using (FileStream unclosed = new FileStream(Report(dir), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                string written = new StreamReader(unclosed).ReadToEnd();
+                Assert.Contains("exception end------\n>", written);
+                Assert.EndsWith("> },\n\n", written);
+            }
             logger.Shutdown();
             string report = Path.GetFileName(Report(dir));
             Assert.Equal(new[] { report }, File.ReadAllLines(dir + "/logs/tagError.txt"));

@@ -381,6 +381,7 @@ namespace Welvavex.Base.Util.Impl
             {
                 outStream = new FileStream(logFilePath, FileMode.Create);
                 writer = new StreamWriter(outStream);
+                writer.AutoFlush = true;
                 writer.Write("{ begin log -------\n");                
             } 
             catch (Exception e) 
