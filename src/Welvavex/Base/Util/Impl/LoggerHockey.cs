@@ -95,7 +95,7 @@ namespace Welvavex.Base.Util.Impl
                 + "\nmsg: "
                 + ex.Message
                 + "\ntarget: "
-                + ex.TargetSite.Name
+                + ex.TargetSite?.Name
                 + "\nsource: "
                 + ex.Source
                 + "\nstack:\n"
@@ -103,10 +103,12 @@ namespace Welvavex.Base.Util.Impl
 
             for (Exception inner = ex.InnerException; inner != null; inner = inner.InnerException)
             {
-                log += "\ninner exception:\ntype: \nmsg: "
+                log += "\ninner exception:\ntype: "
+                + inner.GetType()
+                + "\nmsg: "
                 + inner.Message
                 + "\ntarget: "
-                + inner.TargetSite.Name
+                + inner.TargetSite?.Name
                 + "\nsource: "
                 + inner.Source
                 + "\nstack:\n"
