@@ -269,8 +269,7 @@ namespace Welvavex.Base.Util.Impl
 		/// </summary>
 		protected virtual IEnumerator SendLogs(List<string> logs)
 		{
-            string crashPath = HOCKEYAPP_CRASHESPATH;
-            string url = GetBaseURL() + crashPath.Replace("[APPID]", appId);
+            string url = GetBaseURL() + HOCKEYAPP_CRASHESPATH.Replace("[APPID]", appId);
             foreach (string log in logs)
             {
                 // Post crash 

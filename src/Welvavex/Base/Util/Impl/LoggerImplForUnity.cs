@@ -354,11 +354,9 @@ namespace Welvavex.Base.Util.Impl
         {
             if (tagErrorExist)
                 return;
-            string beginLogPath = tagErrorFilePath;
-            
             try
             {
-                FileStream tagStream = new FileStream(beginLogPath, FileMode.Append);
+                FileStream tagStream = new FileStream(tagErrorFilePath, FileMode.Append);
                 StreamWriter tagWriter = new StreamWriter(tagStream);
                 tagWriter.WriteLine(logFileName);
                 tagWriter.Close();
