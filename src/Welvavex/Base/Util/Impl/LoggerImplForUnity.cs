@@ -16,8 +16,8 @@ namespace Welvavex.Base.Util.Impl
     {
         private const string logServerUrl = "http://reports.example:2099/report";
         protected const string LOG_FILE_DIR = "/logs/";
-        private string logsDirectoryPath = Application.persistentDataPath + "/logs/";
-        private string tagErrorFilePath = Application.persistentDataPath + "/logs/" + "tagError.txt";
+        private string logsDirectoryPath = Application.persistentDataPath + LOG_FILE_DIR;
+        private string tagErrorFilePath = Application.persistentDataPath + LOG_FILE_DIR + "tagError.txt";
         private uint count;
         private FileStream outStream;
         private StreamWriter writer;
