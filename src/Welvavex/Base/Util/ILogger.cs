@@ -44,7 +44,7 @@ namespace Welvavex.Base.Util
     }
     /// <summary>
     /// Start must come before logging and Shutdown ends it; level, media and content setters take
-    /// bit masks built from the enums below.
+    /// bit masks built from the enums above.
     /// </summary>
     public interface ILogger
     {
